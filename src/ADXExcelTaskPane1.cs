@@ -25,6 +25,7 @@ using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Columns;
 using DevExpress.XtraTreeList.Handler;
 using DevExpress.XtraTreeList.Nodes;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace AddinExpress.AddIns.xlFindBrokenLinks
 {
@@ -862,8 +863,8 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(wbs);
-                    if (wbLink != null) Marshal.ReleaseComObject(wbLink);
+                    adxUtils.ReleaseComObject(wbs);
+                    if (wbLink != null) adxUtils.ReleaseComObject(wbLink);
                 }
 
             }
@@ -889,6 +890,13 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
             {
                 trFindLinks.FocusedNode = SavedFocused;
             }
+        }
+
+        private void trFindLinks_FocusedNodeChanged(object sender, FocusedNodeChangedEventArgs e)
+        {
+            // A focus move away from the node the popup menu was opened for is undone when the
+            // menu closes.
+            NeedRestoreFocused = SavedFocused != null && e.Node != SavedFocused;
         }
 
         private void EnablePopupMenuButton()
@@ -1013,13 +1021,99 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(ActiveWorkbookObj);
+                    adxUtils.ReleaseComObject(ActiveWorkbookObj);
                 }
             }
         }
         #endregion
 
         #region Search and Result
+
+        /// <summary>
+        /// The ProgressMethod that DoClick runs: collects every reference of the active workbook's
+        /// formulas to another workbook, sets the header caption and fills the tree.
+        /// </summary>
+        private void ShowLinks(ProgressForm AForm, object AData)
+        {
+            Excel._Workbook ActiveWorkbookObj = ((Excel._Application)ExcelAppObj).ActiveWorkbook;
+            Excel.Sheets worksheets = null;
+            try
+            {
+                references.Clear();
+                linkSources.Clear();
+                workbookNames.Clear();
+                trFindLinks.ClearNodes();
+                FillLinkSources(ActiveWorkbookObj, LinkSourcesObj);
+                GetWorkbookNames(ActiveWorkbookObj.Name);
+
+                worksheets = ActiveWorkbookObj.Worksheets;
+                for (int j = 1; j <= worksheets.Count; j++)
+                {
+                    AForm.SetPosition(j - 1, worksheets.Count);
+                    Excel.Worksheet worksheet = (Excel.Worksheet)worksheets[j];
+                    foreach (Excel.Range cell in worksheet.UsedRange.Cells)
+                    {
+                        if ((bool)cell.HasFormula)
+                        {
+                            FindReferences(ActiveWorkbookObj, worksheet.Name,
+                                cell.get_Address(false, false, Excel.XlReferenceStyle.xlA1, Type.Missing, Type.Missing),
+                                RemoveTextFromFormula(cell.Formula.ToString()));
+                        }
+                        adxUtils.ReleaseComObject(cell);
+                    }
+                    adxUtils.ReleaseComObject(worksheet);
+                }
+                treeListColumn4.Caption = "Search results for " + ActiveWorkbookObj.Name;
+                FillTreeListFindLinks();
+            }
+            finally
+            {
+                adxUtils.ReleaseComObject(worksheets);
+                adxUtils.ReleaseComObject(ActiveWorkbookObj);
+            }
+        }
+
+        /// <summary>
+        /// Adds a search result for each reference to a link source in the formula of one cell.
+        /// A closed source is written with its path before the [workbook]; an open one without.
+        /// </summary>
+        private void FindReferences(Excel._Workbook ActiveWorkbookObj, string SheetName, string AddressCell, string formula)
+        {
+            for (int i = 0; i < linkSources.Count; i++)
+            {
+                string wbPath = linkSources[i].LinkPath;
+                string wbName = "[" + linkSources[i].LinkName + "]";
+                string searchName = wbPath + wbName;
+                if (IsLinkSourcesWorkbookOpen(ActiveWorkbookObj, linkSources[i].LinkPath + linkSources[i].LinkName))
+                {
+                    searchName = wbName;
+                    IsWorkbookOpen(ref wbPath, linkSources[i].LinkName);
+                }
+
+                string refDisk = "[No Location]";
+                string refDir = "[No Folder]";
+                if (wbPath.Trim('\\', Path.DirectorySeparatorChar) != string.Empty)
+                {
+                    GetDiskAndDir(ref refDisk, ref refDir, wbPath);
+                }
+
+                int occurrence = 0;
+                int position = formula.IndexOf(searchName, StringComparison.OrdinalIgnoreCase);
+                while (position > -1)
+                {
+                    occurrence++;
+                    int sheetStart = position + searchName.Length;
+                    int sheetEnd = formula.IndexOf('!', sheetStart);
+                    if (sheetEnd < 0)
+                        break;
+                    FindCellAddress(formula, sheetEnd + 1);
+                    references.AddResult(new SearchResult(refDisk, refDir, linkSources[i].LinkName,
+                        formula.Substring(sheetStart, sheetEnd - sheetStart).TrimEnd('\''), cellAddress.Address,
+                        AddressCell, SheetName, occurrence, linkSources[i].LinkInfoStatus));
+                    position = formula.IndexOf(searchName, cellAddress.PositionEnd, StringComparison.OrdinalIgnoreCase);
+                }
+            }
+        }
 
         // Fill data opitions for tree
         private void FillTreeListFindLinks()
@@ -1279,9 +1373,9 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
             finally
             {
                 if (excelWorkbooks != null)
-                    Marshal.ReleaseComObject(excelWorkbooks);
+                    adxUtils.ReleaseComObject(excelWorkbooks);
                 if (excelWorkbook != null)
-                    Marshal.ReleaseComObject(excelWorkbook);
+                    adxUtils.ReleaseComObject(excelWorkbook);
             }
         }
 
@@ -1900,8 +1994,8 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(wbs);
-                    if (workBook != null) Marshal.ReleaseComObject(workBook);
+                    adxUtils.ReleaseComObject(wbs);
+                    if (workBook != null) adxUtils.ReleaseComObject(workBook);
                 }
 
             }
@@ -1929,8 +2023,92 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(wbs);
-                    if (workBook != null) Marshal.ReleaseComObject(workBook);
+                    adxUtils.ReleaseComObject(wbs);
+                    if (workBook != null) adxUtils.ReleaseComObject(workBook);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Points the Occurrence-th reference to the result's workbook in the formula of cell
+        /// AddressCell on sheet SheetName at the cell newName. True when the formula changed.
+        /// </summary>
+        private bool ChangeCellValue(int IndexArray, SearchResult result)
+        {
+            return ChangeReference(null, result, false);
+        }
+
+        /// <summary>
+        /// Points the Occurrence-th reference to the result's workbook in the formula of cell
+        /// AddressCell on sheet SheetName at the sheet newName. True when the formula changed.
+        /// </summary>
+        private bool ChangeSheetCellsValue(Excel._Workbook workBook, int IndexArray, SearchResult result)
+        {
+            return ChangeReference(workBook, result, true);
+        }
+
+        private bool ChangeReference(Excel._Workbook workBook, SearchResult result, bool changeSheet)
+        {
+            Excel.Workbooks wbs = null;
+            Excel.Sheets sheets = null;
+            Excel.Worksheet sheet = null;
+            Excel.Range cell = null;
+            try
+            {
+                if (workBook == null)
+                {
+                    wbs = ((Excel._Application)ExcelAppObj).Workbooks;
+                    workBook = wbs[currentWorkbookName];
+                }
+                sheets = workBook.Worksheets;
+                sheet = (Excel.Worksheet)sheets[result.SheetName];
+                cell = sheet.get_Range(result.AddressCell, Type.Missing);
+                string formula = cell.Formula.ToString();
+                string wbName = "[" + result.ReferenseWorkBook + "]";
+                int occurrence = 0;
+                bool inText = false;
+                // Text in quotes is no link, as in RemoveTextFromFormula.
+                for (int i = 0; i < formula.Length; i++)
+                {
+                    if (formula[i] == '"')
+                    {
+                        inText = !inText;
+                    }
+                    else if (!inText && string.Compare(formula, i, wbName, 0, wbName.Length, StringComparison.OrdinalIgnoreCase) == 0
+                        && ++occurrence == result.Occurrence)
+                    {
+                        int sheetStart = i + wbName.Length;
+                        int sheetEnd = formula.IndexOf('!', sheetStart);
+                        if (sheetEnd < 0)
+                            return false;
+                        string newFormula;
+                        if (changeSheet)
+                        {
+                            int nameEnd = formula[sheetEnd - 1] == '\'' ? sheetEnd - 1 : sheetEnd;
+                            newFormula = formula.Substring(0, sheetStart) + newName + formula.Substring(nameEnd);
+                        }
+                        else
+                        {
+                            FindCellAddress(formula, sheetEnd + 1);
+                            newFormula = formula.Substring(0, sheetEnd + 1) + newName + formula.Substring(cellAddress.PositionEnd);
+                        }
+                        if (newFormula == formula)
+                            return false;
+                        cell.Formula = newFormula;
+                        return true;
+                    }
+                }
+                return false;
+            }
+            finally
+            {
+                adxUtils.ReleaseComObject(cell);
+                adxUtils.ReleaseComObject(sheet);
+                adxUtils.ReleaseComObject(sheets);
+                if (wbs != null)
+                {
+                    adxUtils.ReleaseComObject(workBook);
+                    adxUtils.ReleaseComObject(wbs);
                 }
             }
         }

@@ -565,7 +565,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks {
                             if (o == null)
                                 EnableButtons(false);
                             else
-                                Marshal.ReleaseComObject(o);
+                                AddinExpress.AddIns.Common.adxUtils.ReleaseComObject(o);
                             break;
                         }
                     case 15:
