@@ -307,6 +307,7 @@ namespace Tests
         {
             Ui.Run(delegate
             {
+                Expand(node);
                 Tree.FocusedNode = node;
                 Tree.ShowEditor();
                 Ui.All(Tree).OfType<TextBox>().First().Text = text;
@@ -319,9 +320,7 @@ namespace Tests
         {
             Ui.Run(delegate
             {
-                for (TreeListNode parent = node.ParentNode; parent != null; parent = parent.ParentNode)
-                    parent.Expanded = true;
-                Application.DoEvents();
+                Expand(node);
                 Rectangle cell = (Rectangle)Ui.Call(Tree, "CellBounds", node, Tree.Columns[column]);
                 Point point = new Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2);
                 Cursor.Position = Tree.PointToScreen(point);
@@ -330,6 +329,13 @@ namespace Tests
                 Ui.Call(Tree, "OnMouseDown", e);
                 Ui.Call(Tree, "OnMouseUp", e);
             }, buttons);
+        }
+
+        private static void Expand(TreeListNode node)
+        {
+            for (TreeListNode parent = node.ParentNode; parent != null; parent = parent.ParentNode)
+                parent.Expanded = true;
+            Application.DoEvents();
         }
 
         public string Formula(string workbook, string sheet, string cell)

@@ -59,6 +59,11 @@ namespace Microsoft.Office.Interop.Excel
         {
             WorkbookWindow window = new WorkbookWindow(app, workbook);
             window.MdiParent = this;
+            window.FormClosed += delegate
+            {
+                if (lastActive == window)
+                    app.RaiseWindowEvent(window, 1);
+            };
             window.Show();
         }
 
@@ -175,7 +180,6 @@ namespace Microsoft.Office.Interop.Excel
             refresh.Dispose();
             base.OnFormClosed(e);
             Closed = true;
-            app.RaiseWindowEvent(this, 1);
             DestroyWindow(excel7);
         }
 
