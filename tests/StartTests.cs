@@ -79,12 +79,17 @@ namespace Tests
             }
         }
 
+        private static void FirstRun(int daysAgo)
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Ui.AddinKey))
+                key.SetValue("FirstRun", DateTime.Today.AddDays(-daysAgo).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+        }
+
         [Fact]
         public void TrialWithFiveDaysOrFewerOpensOnlyOnOK()
         {
             Ui.ResetRegistry(false);
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Ui.AddinKey))
-                key.SetValue("FirstRun", DateTime.Today.AddDays(-27).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            FirstRun(27);
             using (ExcelSession s = new ExcelSession(Ui.Sample("Links.xlsx")))
             {
                 s.Click("ribbon", "Close");
@@ -93,8 +98,7 @@ namespace Tests
                 s.Click("ribbon", "OK");
                 Assert.True(s.PaneVisible);
             }
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Ui.AddinKey))
-                key.SetValue("FirstRun", DateTime.Today.AddDays(-40).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+            FirstRun(40);
             using (ExcelSession s = new ExcelSession(Ui.Sample("Links.xlsx")))
             {
                 s.Click("ribbon", "OK");

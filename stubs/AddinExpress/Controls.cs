@@ -160,8 +160,6 @@ namespace AddinExpress.MSO
 
     public class ADXCommandBar : ADXComponent, IHostConnectable
     {
-        private ToolStrip strip;
-
         public ADXCommandBar(IContainer container) : base(container)
         {
             Controls = new ADXControlCollection();
@@ -177,7 +175,7 @@ namespace AddinExpress.MSO
         {
             // "Worksheet Menu Bar" is Excel's own menu; any other name is a toolbar of its own.
             bool menu = CommandBarName == "Worksheet Menu Bar";
-            strip = menu ? app.MainWindow.MenuBar : new ToolStrip { Text = CommandBarName };
+            ToolStrip strip = menu ? app.MainWindow.MenuBar : new ToolStrip { Text = CommandBarName };
             foreach (ADXCommandBarControl control in Controls)
             {
                 strip.Items.Add(control.CreateItem(menu));

@@ -62,11 +62,7 @@ namespace AddinExpress.MSO
         // HKCU key of the add-in, named after its ProgId.
         public string RegistryKey
         {
-            get
-            {
-                object[] ids = GetType().GetCustomAttributes(typeof(ProgIdAttribute), false);
-                return @"Software\Add-ins\" + (ids.Length > 0 ? ((ProgIdAttribute)ids[0]).Value : GetType().FullName);
-            }
+            get { return @"Software\Add-ins\" + ProgId(GetType()); }
         }
 
         public OfficeColorScheme OfficeColorScheme
@@ -85,7 +81,7 @@ namespace AddinExpress.MSO
 
         public static void ADXRegister(Type t)
         {
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\Excel\Addins\" + ((ProgIdAttribute)t.GetCustomAttributes(typeof(ProgIdAttribute), false)[0]).Value))
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\Excel\Addins\" + ProgId(t)))
             {
                 key.SetValue("LoadBehavior", 3);
             }
@@ -93,7 +89,14 @@ namespace AddinExpress.MSO
 
         public static void ADXUnregister(Type t)
         {
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\Excel\Addins\" + ((ProgIdAttribute)t.GetCustomAttributes(typeof(ProgIdAttribute), false)[0]).Value, false);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\Excel\Addins\" + ProgId(t), false);
+        }
+
+        // The ProgId the add-in is registered under.
+        private static string ProgId(Type t)
+        {
+            object[] ids = t.GetCustomAttributes(typeof(ProgIdAttribute), false);
+            return ids.Length > 0 ? ((ProgIdAttribute)ids[0]).Value : t.FullName;
         }
 
         public virtual void UninstallControls()
