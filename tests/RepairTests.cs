@@ -93,7 +93,8 @@ namespace Tests
                 Assert.True(Ui.Get(() => ((ToolTip)Ui.Field(s.Pane, "toolTip1")).Active));
                 s.Mouse(s.Node("Broken Links", Ui.Disk), 1, MouseButtons.Left, "OK", "OK");
                 Assert.StartsWith("Select disk", Ui.Dialogs[0]);
-                Assert.Contains("doesn't exist", Ui.Dialogs[1]);
+                // The first disk with the samples' folder: either that folder or Missing.xlsx in it is not there.
+                Assert.Matches("doesn't exist|don't exist", Ui.Dialogs[1]);
             }
         }
 
