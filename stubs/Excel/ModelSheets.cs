@@ -149,7 +149,7 @@ namespace Microsoft.Office.Interop.Excel
 
         internal static int ColumnOf(string letters) => letters.ToUpperInvariant().Aggregate(0, (n, ch) => n * 26 + ch - 'A' + 1);
 
-        static string ColumnName(int c)
+        internal static string ColumnName(int c)
         {
             string s = "";
             for (; c > 0; c = (c - 1) / 26) s = (char)('A' + (c - 1) % 26) + s;

@@ -218,7 +218,7 @@ namespace Microsoft.Office.Interop.Excel
             while (grid.Columns.Count < columns)
             {
                 int n = grid.Columns.Count;
-                grid.Columns.Add("c" + n, (n >= 26 ? ((char)('A' + n / 26 - 1)).ToString() : string.Empty) + (char)('A' + n % 26));
+                grid.Columns.Add("c" + n, RangeClass.ColumnName(n + 1));
                 grid.Columns[n].SortMode = DataGridViewColumnSortMode.NotSortable;
                 grid.Columns[n].Width = 240;
             }

@@ -124,7 +124,6 @@ unsigned int RegisterWindowMessage(const char *name)
     strncpy(messages[messageCount], name, sizeof(messages[0]) - 1);
     return 0xC000 + messageCount++;
 }
-unsigned int RegisterWindowMessageA(const char *name) { return RegisterWindowMessage(name); }
 
 intptr_t SetWindowsHookEx(int idHook, HOOKPROC proc, intptr_t module, int threadId)
 {
@@ -137,7 +136,6 @@ intptr_t SetWindowsHookEx(int idHook, HOOKPROC proc, intptr_t module, int thread
     hookCount++;
     return hooks[0].handle;
 }
-intptr_t SetWindowsHookExA(int idHook, HOOKPROC proc, intptr_t module, int threadId) { return SetWindowsHookEx(idHook, proc, module, threadId); }
 
 int UnhookWindowsHookEx(intptr_t hook)
 {
@@ -187,7 +185,6 @@ int GetClassName(intptr_t hwnd, char *buffer, int maxCount)
     buffer[maxCount - 1] = 0;
     return (int)strlen(buffer);
 }
-int GetClassNameA(intptr_t hwnd, char *buffer, int maxCount) { return GetClassName(hwnd, buffer, maxCount); }
 
 intptr_t CreateWindowEx(int exStyle, const char *className, const char *windowName, int style,
     int x, int y, int width, int height, intptr_t parent, intptr_t menu, intptr_t instance, intptr_t param)
