@@ -13,11 +13,6 @@ namespace Tests
     // J13 colour scheme, J14 the pane's width.
     public class EventsTests
     {
-        private static void Open(ExcelSession s, string workbook)
-        {
-            Ui.Run(() => s.Excel.Workbooks.Open(Ui.Sample(workbook), null, null, null, null, null, null, null, null, null, null, null, null));
-        }
-
         [Fact]
         public void ButtonsAreEnabledOnlyWhileAWorksheetIsInView()
         {
@@ -30,7 +25,7 @@ namespace Tests
                 Assert.False(s.PaneVisible);
                 Ui.Run(() => s.Excel.MainWindow.ActiveWorkbookWindow.Window.WindowState = Excel.XlWindowState.xlNormal);
                 Assert.True(s.ButtonsEnabled);
-                Open(s, "Chart.xlsx");
+                s.Open("Chart.xlsx");
                 Ui.Run(() => Ui.Call(s.Excel.MainWindow.ActiveWorkbookWindow, "SelectSheet", s.Excel.Workbooks["Chart.xlsx"].Sheets[2]));
                 Assert.False(s.ButtonsEnabled);
                 Ui.Run(() => Ui.Call(s.Excel.MainWindow.ActiveWorkbookWindow, "SelectSheet", s.Excel.Workbooks["Chart.xlsx"].Sheets[1]));
@@ -41,7 +36,7 @@ namespace Tests
                         window.Close();
                 });
                 Assert.False(s.ButtonsEnabled);
-                Open(s, "Book2.xlsx");
+                s.Open("Book2.xlsx");
                 Assert.True(s.ButtonsEnabled);
             }
         }

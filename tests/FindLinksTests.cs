@@ -42,10 +42,10 @@ namespace Tests
                 s.FindLinks();
                 Assert.StartsWith("Broken Links\n", s.TreeText());
                 Assert.DoesNotContain("Valid Links", s.TreeText());
-                Ui.Run(() => s.Excel.Workbooks.Open(Ui.Sample("AllValid.xlsx"), null, null, null, null, null, null, null, null, null, null, null, null));
+                s.Open("AllValid.xlsx");
                 s.FindLinks("OK");
                 Assert.Contains("There are no broken links in your table.", Assert.Single(Ui.Dialogs));
-                Ui.Run(() => s.Excel.Workbooks.Open(Ui.Sample("NoLinks.xlsx"), null, null, null, null, null, null, null, null, null, null, null, null));
+                s.Open("NoLinks.xlsx");
                 s.FindLinks("OK");
                 Assert.Contains("The add-in cannot find the links you are searching for.", Assert.Single(Ui.Dialogs));
             }

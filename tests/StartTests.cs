@@ -115,10 +115,10 @@ namespace Tests
             {
                 int created = 0;
                 s.Addin.OnSendMessage += (sender, e) => created += e.LParam.ToInt32() == 15 ? 1 : 0;
-                Ui.Run(() => s.Excel.Workbooks.Open(Ui.Sample("Book2.xlsx"), null, null, null, null, null, null, null, null, null, null, null, null));
+                s.Open("Book2.xlsx");
                 Assert.Equal(1, created);
                 Ui.Run(() => s.Addin.OnBeginShutdown());
-                Ui.Run(() => s.Excel.Workbooks.Open(Ui.Sample("Book3.xlsx"), null, null, null, null, null, null, null, null, null, null, null, null));
+                s.Open("Book3.xlsx");
                 Assert.Equal(1, created);
             }
         }

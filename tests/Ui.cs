@@ -338,6 +338,11 @@ namespace Tests
             Application.DoEvents();
         }
 
+        public void Open(string workbook)
+        {
+            Ui.Run(() => Excel.Workbooks.Open(Ui.Sample(workbook), null, null, null, null, null, null, null, null, null, null, null, null));
+        }
+
         public string Formula(string workbook, string sheet, string cell)
         {
             return Ui.Get(() => ((Excel.Worksheet)Excel.Workbooks[workbook].Worksheets[sheet]).get_Range(cell, Type.Missing).Formula.ToString());
