@@ -42,6 +42,42 @@ namespace Tests
         }
 
         [Fact]
+        public void ClickingAnotherWindowFollowsItsSheet()
+        {
+            Ui.ResetRegistry(false);
+            using (ExcelSession s = new ExcelSession(Ui.Sample("Links.xlsx"), Ui.Sample("Chart.xlsx")))
+            {
+                Ui.Run(() => Ui.Call(s.Excel.MainWindow.ActiveWorkbookWindow, "SelectSheet", s.Excel.Workbooks["Chart.xlsx"].Sheets[2]));
+                // A click on the window's title bar, as Mono's MDI client receives it.
+                Action<string> click = name => Ui.Run(delegate
+                {
+                    Form window = s.Excel.MainWindow.MdiChildren.First(w => w.Text == name);
+                    Point title = window.PointToScreen(new Point(60, -10));
+                    IntPtr at = (IntPtr)((title.Y << 16) | title.X);
+                    Ui.Call(window, "WndProc", Message.Create(window.Handle, 0xA1, (IntPtr)2, at));
+                    Ui.Call(window, "WndProc", Message.Create(window.Handle, 0xA2, (IntPtr)2, at));
+                });
+                click("Links.xlsx");
+                Assert.True(s.ButtonsEnabled);
+                click("Chart.xlsx");
+                Assert.False(s.ButtonsEnabled);
+            }
+        }
+
+        [Fact]
+        public void ClosingOneOfTwoWorkbooksKeepsThePaneOpen()
+        {
+            Ui.ResetRegistry(false);
+            using (ExcelSession s = new ExcelSession(Ui.Sample("Links.xlsx"), Ui.Sample("AllValid.xlsx")))
+            {
+                s.Click("ribbon");
+                Ui.Run(() => s.Excel.MainWindow.ActiveMdiChild.Close());
+                Assert.True(s.ButtonsEnabled);
+                Assert.True(s.PaneVisible);
+            }
+        }
+
+        [Fact]
         public void TheHookMessagesReachOnAddinSendMessage()
         {
             Ui.ResetRegistry(false);
@@ -72,7 +108,7 @@ namespace Tests
         public void ClosingTheSearchedWorkbookClearsThePane()
         {
             Ui.ResetRegistry(false);
-            using (ExcelSession s = new ExcelSession(Ui.Sample("AllValid.xlsx"), Ui.Sample("Links.xlsx")))
+            using (ExcelSession s = new ExcelSession(Ui.Sample("AllValid.xlsx"), Ui.Sample("NoLinks.xlsx"), Ui.Sample("Book2.xlsx"), Ui.Sample("Links.xlsx")))
             {
                 s.FindLinks();
                 Ui.Run(() => s.Excel.MainWindow.MdiChildren.First(w => w.Text == "AllValid.xlsx").Close());
@@ -100,6 +136,14 @@ namespace Tests
                 Assert.False(Ui.Get(() => ((Control)Ui.Field(s.Pane, "simpleButton1")).Enabled || s.Tree.Enabled));
                 Ui.Run(() => grid.EndEdit());
                 Assert.True(Ui.Get(() => ((Control)Ui.Field(s.Pane, "simpleButton1")).Enabled && s.Tree.Enabled));
+                // Esc cancels the edit: the pane is enabled again all the same.
+                Ui.Run(delegate
+                {
+                    grid.BeginEdit(true);
+                    Message esc = Message.Create(grid.EditingControl.Handle, 0x100, (IntPtr)Keys.Escape, IntPtr.Zero);
+                    grid.EditingControl.PreProcessMessage(ref esc);
+                });
+                Assert.True(Ui.Get(() => ((Control)Ui.Field(s.Pane, "simpleButton1")).Enabled && s.Tree.Enabled && !grid.IsCurrentCellInEditMode));
             }
         }
 

@@ -147,8 +147,6 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (WorkbookBeforeClose != null)
                 WorkbookBeforeClose(workbook, ref cancel);
-            if (!cancel)
-                workbooks.Remove(workbook);
         }
 
         internal void RaiseSheetDeactivate(object sheet)

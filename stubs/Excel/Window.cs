@@ -64,6 +64,9 @@ namespace Microsoft.Office.Interop.Excel
                 if (lastActive == window)
                     app.RaiseWindowEvent(window, 1);
             };
+            // Mono raises MdiChildActivate when a window is shown, but only the child's Activated
+            // when the user clicks another window.
+            window.Activated += OnMdiChildActivate;
             window.Show();
         }
 
@@ -95,6 +98,8 @@ namespace Microsoft.Office.Interop.Excel
 
         private void OnMdiChildActivate(object sender, EventArgs e)
         {
+            if (lastActive != null && lastActive == ActiveWorkbookWindow)
+                return;
             if (lastActive != null && lastActive != ActiveWorkbookWindow && !lastActive.Closed)
                 app.RaiseWindowEvent(lastActive, 1);
             lastActive = ActiveWorkbookWindow;
@@ -175,12 +180,26 @@ namespace Microsoft.Office.Interop.Excel
             e.Cancel = cancel;
         }
 
+        // The workbook leaves Workbooks after its window's WindowDeactivate, as in Excel.
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             refresh.Dispose();
             base.OnFormClosed(e);
             Closed = true;
+            ((WorkbooksClass)app.Workbooks).Remove(Workbook);
             DestroyWindow(excel7);
+        }
+
+        // Mono's grid ends an edit that Esc cancels without CellEndEdit; Excel leaves its edit mode either way.
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            if (keyData == Keys.Escape && grid.IsCurrentCellInEditMode)
+                BeginInvoke((MethodInvoker)delegate
+                {
+                    if (!grid.IsCurrentCellInEditMode)
+                        app.RaiseCellEdit(false);
+                });
+            return base.ProcessCmdKey(ref msg, keyData);
         }
 
         private void SelectSheet(object sheet)
