@@ -22,10 +22,16 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
         {
             InitializeComponent();
             treeList1.BeginUnboundLoad();
-            foreach (DriveInfo drive in DriveInfo.GetDrives())
+            // The disks as the results show them: drive names where paths have drive letters, else
+            // the folders at the root of the file system, which Excel reports as \\folder.
+            bool letters = Path.DirectorySeparatorChar == '\\';
+            string[] disks = letters ? Environment.GetLogicalDrives() : Directory.GetDirectories("/");
+            Array.Sort(disks, StringComparer.OrdinalIgnoreCase);
+            foreach (string disk in disks)
             {
-                TreeListNode node = treeList1.AppendNode(new object[] { drive.Name }, null);
-                node.Tag = drive.Name;
+                string name = letters ? disk : @"\\" + Path.GetFileName(disk);
+                TreeListNode node = treeList1.AppendNode(new object[] { name }, null);
+                node.Tag = name;
             }
             treeList1.EndUnboundLoad();
             if (treeList1.Nodes.Count > 0)

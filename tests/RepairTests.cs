@@ -1,6 +1,9 @@
+using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
+using DevExpress.XtraTreeList.Nodes;
 using Xunit;
 
 namespace Tests
@@ -37,6 +40,9 @@ namespace Tests
                 Assert.Contains("Sorry, this is not an Excel file.", Assert.Single(Ui.Dialogs));
                 s.Edit(s.Node("Broken Links", Ui.Disk, Ui.Dir, "Budget.xlsx"), "Nothing.xlsx", "OK");
                 Assert.Contains("The specified path and file name don't exist.", Assert.Single(Ui.Dialogs));
+                Assert.NotNull(s.Node("Broken Links", Ui.Disk, Ui.Dir, "Budget.xlsx"));
+                s.Edit(s.Node("Broken Links", Ui.Disk, Ui.Dir, "Budget.xlsx"), "Budget2019", Keys.Escape);
+                Assert.Contains("[Budget.xlsx]", s.Formula("Renamed.xlsx", "Sheet1", "B1"));
                 Assert.NotNull(s.Node("Broken Links", Ui.Disk, Ui.Dir, "Budget.xlsx"));
                 s.Edit(s.Node("Broken Links", Ui.Disk, Ui.Dir, "Budget.xlsx"), "Budget2019");
                 Assert.Empty(Ui.Dialogs);
@@ -85,16 +91,25 @@ namespace Tests
         }
 
         [Fact]
-        public void TheDiskButtonShowsItsTooltipAndTheDiskList()
+        public void TheDiskButtonRepairsTheLinkWithTheChosenDisk()
         {
-            using (ExcelSession s = Find("Links.xlsx"))
+            // Moved.xlsx in /var/tmp/fbl links to \\var\tmp\fbl\old\Report.xlsx; the disk \\tmp has that folder.
+            Directory.CreateDirectory("/var/tmp/fbl");
+            File.Copy(Ui.Sample("Moved.xlsx"), "/var/tmp/fbl/Moved.xlsx", true);
+            Directory.CreateDirectory("/tmp/tmp/fbl/old");
+            File.Copy(Ui.Sample("moved/Report.xlsx"), "/tmp/tmp/fbl/old/Report.xlsx", true);
+            Ui.ResetRegistry(false);
+            using (ExcelSession s = new ExcelSession("/var/tmp/fbl/Moved.xlsx"))
             {
-                s.Mouse(s.Node("Broken Links", Ui.Disk), 1, MouseButtons.None);
+                s.FindLinks();
+                s.Mouse(s.Node("Broken Links", @"\\var"), 1, MouseButtons.None);
                 Assert.True(Ui.Get(() => ((ToolTip)Ui.Field(s.Pane, "toolTip1")).Active));
-                s.Mouse(s.Node("Broken Links", Ui.Disk), 1, MouseButtons.Left, "OK", "OK");
+                s.Mouse(s.Node("Broken Links", @"\\var"), 1, MouseButtons.Left, @"\\usr>OK", "OK");
                 Assert.StartsWith("Select disk", Ui.Dialogs[0]);
-                // The first disk with the samples' folder: either that folder or Missing.xlsx in it is not there.
-                Assert.Matches("doesn't exist|don't exist", Ui.Dialogs[1]);
+                Assert.Contains(@"The path ""\\usr\tmp\fbl\old\"" doesn't exist.", Ui.Dialogs[1]);
+                s.Mouse(s.Node("Broken Links", @"\\var"), 1, MouseButtons.Left, @"\\tmp>OK");
+                Assert.StartsWith("Valid Links\n \\\\tmp\n  \\tmp\\fbl\\old\\\n", s.TreeText());
+                Assert.Contains(@"\\tmp\tmp\fbl\old\[Report.xlsx]", s.Formula("Moved.xlsx", "Sheet1", "B1"));
             }
         }
 
@@ -122,6 +137,24 @@ namespace Tests
                 s.FindLinks();
                 Menu(s, new[] { "Broken Links", Ui.Disk, Ui.Dir, "Missing.xlsx" }, "Open Source", "OK");
                 Assert.Contains("Sorry, we couldn't find", Assert.Single(Ui.Dialogs));
+            }
+        }
+
+        [Fact]
+        public void AClickThatClosesTheMenuPutsTheFocusBack()
+        {
+            using (ExcelSession s = Find("Links.xlsx"))
+            {
+                TreeListNode folder = s.Node("Broken Links", Ui.Disk, Ui.Dir);
+                s.Mouse(folder, 0, MouseButtons.Right);
+                Rectangle disk = Ui.Get(() => (Rectangle)Ui.Call(s.Tree, "CellBounds", folder.ParentNode, s.Tree.Columns[0]));
+                // A click on another node closes the menu first, then reaches the tree.
+                Ui.Run(delegate
+                {
+                    ((ContextMenuStrip)Ui.Field(((PopupMenu)Ui.Field(s.Pane, "mnuPopup")).Manager, "Host")).Close(ToolStripDropDownCloseReason.AppClicked);
+                    Ui.Call(s.Tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, disk.X + 5, disk.Y + 5, 0));
+                });
+                Assert.Same(folder, Ui.Get(() => s.Tree.FocusedNode));
             }
         }
 

@@ -172,6 +172,13 @@ namespace Tests
                 lock (answers)
                     answer = answers.Count > 0 ? answers.Dequeue() : null;
                 Dialogs.Add(form.Text + ": " + string.Join(" ", All(form).OfType<Label>().Select(l => l.Text)));
+                // "node>button" first focuses that node of the dialog's tree.
+                if (answer != null && answer.Contains(">"))
+                {
+                    TreeList tree = All(form).OfType<TreeList>().First();
+                    tree.FocusedNode = tree.Nodes.Cast<TreeListNode>().First(n => (string)n.GetValue(0) == answer.Split('>')[0]);
+                    answer = answer.Split('>')[1];
+                }
                 Button button = All(form).OfType<Button>().FirstOrDefault(b => b.Text == answer && b.Enabled);
                 if (button != null)
                     button.PerformClick();
@@ -302,16 +309,23 @@ namespace Tests
             }
         }
 
-        // Edits the node in place, as F2 and typing do.
+        // Edits the node in place, as F2, typing and Enter do.
         public void Edit(TreeListNode node, string text, params string[] buttons)
+        {
+            Edit(node, text, Keys.Enter, buttons);
+        }
+
+        public void Edit(TreeListNode node, string text, Keys key, params string[] buttons)
         {
             Ui.Run(delegate
             {
                 Expand(node);
                 Tree.FocusedNode = node;
                 Tree.ShowEditor();
-                Ui.All(Tree).OfType<TextBox>().First().Text = text;
-                Tree.CloseEditor();
+                TextBox box = Ui.All(Tree).OfType<TextBox>().First();
+                box.Text = text;
+                Message press = Message.Create(box.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+                box.PreProcessMessage(ref press);
             }, buttons);
         }
 

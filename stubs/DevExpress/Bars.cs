@@ -112,7 +112,11 @@ namespace DevExpress.XtraBars
             closed = (s, e) =>
             {
                 strip.Closed -= closed;
-                CloseUp?.Invoke(this, EventArgs.Empty);
+                // A click outside closes the menu before the control under it has the click.
+                if (e.CloseReason == ToolStripDropDownCloseReason.AppClicked)
+                    strip.BeginInvoke((MethodInvoker)delegate { CloseUp?.Invoke(this, EventArgs.Empty); });
+                else
+                    CloseUp?.Invoke(this, EventArgs.Empty);
             };
             strip.Closed += closed;
             strip.Show(screenPoint);
