@@ -498,12 +498,12 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
         {
             switch (DevExpress.LookAndFeel.UserLookAndFeel.Default.SkinName)
             {
-                case "Ablebits_MetroXL":
+                case "Ixnenex_MetroXL":
                     chEdit1.ForeColor = Color.FromArgb(55, 58, 61);
                     trFindLinks.BorderStyle = DevExpress.XtraEditors.Controls.BorderStyles.Default;
                     trListHeader.Size = new Size(trListHeader.Size.Width, 19);
                     break;
-                case "Ablebits_Gray1":
+                case "Ixnenex_Gray1":
                     chEdit1.ForeColor = Color.Black;
                     break;
                 default:
@@ -2174,7 +2174,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
             RegistryLoad();
             MyInitializeComponent();
             ApplyDefaultSkinStyle();
-            if (DevExpress.LookAndFeel.UserLookAndFeel.Default.SkinName == "Ablebits_MetroXL")
+            if (DevExpress.LookAndFeel.UserLookAndFeel.Default.SkinName == "Ixnenex_MetroXL")
                 simpleButton1.Location = new Point(simpleButton1.Location.X - 4, simpleButton1.Location.Y);
         }
 

@@ -157,11 +157,15 @@ namespace Tests
                 s.Click("ribbon");
                 Ui.Run(() => s.Excel.ColorScheme = 3);
                 Assert.Equal("Ixnenex_Black1", UserLookAndFeel.Default.SkinName);
+                Ui.Run(() => s.Excel.ColorScheme = 2);
+                Assert.Equal(Color.Black, Ui.Get(() => ((Control)Ui.Field(s.Pane, "chEdit1")).ForeColor));
             }
             using (ExcelSession s = new ExcelSession(Ui.Sample("Links.xlsx")))
             {
                 Ui.Run(() => s.Excel.ColorScheme = 2);
                 Assert.Equal("Ixnenex_MetroXL", UserLookAndFeel.Default.SkinName);
+                s.Click("ribbon");
+                Assert.Equal(19, Ui.Get(() => s.Pane.trListHeader.Height));
             }
         }
 

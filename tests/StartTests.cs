@@ -39,6 +39,7 @@ namespace Tests
             using (ExcelSession s = new ExcelSession(new[] { "OK" }, "--version", "10.0", Ui.Sample("Links.xlsx")))
             {
                 Assert.Contains("does not support your Microsoft Office version", Assert.Single(Ui.Dialogs));
+                Assert.False(Ui.TextCut);
                 s.Click("ribbon", "OK");
                 Assert.Contains("does not support your Microsoft Office version", Assert.Single(Ui.Dialogs));
                 Assert.Null(s.Pane);
@@ -79,17 +80,22 @@ namespace Tests
             }
         }
 
-        private static void FirstRun(int daysAgo)
+        private static void FirstRun(string value)
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Ui.AddinKey))
-                key.SetValue("FirstRun", DateTime.Today.AddDays(-daysAgo).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+                key.SetValue("FirstRun", value);
+        }
+
+        private static string DaysAgo(int days)
+        {
+            return DateTime.Today.AddDays(-days).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         }
 
         [Fact]
         public void TrialWithFiveDaysOrFewerOpensOnlyOnOK()
         {
             Ui.ResetRegistry(false);
-            FirstRun(27);
+            FirstRun(DaysAgo(27));
             using (ExcelSession s = new ExcelSession(Ui.Sample("Links.xlsx")))
             {
                 s.Click("ribbon", "Close");
@@ -98,12 +104,16 @@ namespace Tests
                 s.Click("ribbon", "OK");
                 Assert.True(s.PaneVisible);
             }
-            FirstRun(40);
-            using (ExcelSession s = new ExcelSession(Ui.Sample("Links.xlsx")))
+            // A first run in the future or one that is no date ends the trial too.
+            foreach (string firstRun in new[] { DaysAgo(40), "2099-01-01", "yesterday" })
             {
-                s.Click("ribbon", "OK");
-                Assert.Contains("has expired", Assert.Single(Ui.Dialogs));
-                Assert.False(s.PaneVisible);
+                FirstRun(firstRun);
+                using (ExcelSession s = new ExcelSession(Ui.Sample("Links.xlsx")))
+                {
+                    s.Click("ribbon", "OK");
+                    Assert.Contains("has expired", Assert.Single(Ui.Dialogs));
+                    Assert.False(s.PaneVisible);
+                }
             }
         }
 

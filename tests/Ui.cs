@@ -26,6 +26,8 @@ namespace Tests
         public const string AddinKey = @"Software\Add-ins\xlFindBrokenLinks.AddinModule";
         public static readonly string Samples;
         public static readonly List<string> Dialogs = new List<string>();
+        // Set when a dialog's label was too small for its text.
+        public static bool TextCut;
         // The samples folder as the add-in splits it: \\work and \main\stubs\samples\ for /work/main/stubs/samples.
         public static readonly string Disk;
         public static readonly string Dir;
@@ -89,6 +91,7 @@ namespace Tests
                 foreach (string button in buttons)
                     answers.Enqueue(button);
                 Dialogs.Clear();
+                TextCut = false;
             }
             Exception error = null;
             Host.Invoke(new MethodInvoker(delegate
@@ -172,6 +175,7 @@ namespace Tests
                 lock (answers)
                     answer = answers.Count > 0 ? answers.Dequeue() : null;
                 Dialogs.Add(form.Text + ": " + string.Join(" ", All(form).OfType<Label>().Select(l => l.Text)));
+                TextCut |= All(form).OfType<Label>().Any(l => TextRenderer.MeasureText(l.Text, l.Font, new Size(l.Width, 0), TextFormatFlags.WordBreak).Height > l.Height);
                 // "node>button" first focuses that node of the dialog's tree.
                 if (answer != null && answer.Contains(">"))
                 {

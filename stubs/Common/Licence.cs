@@ -24,7 +24,12 @@ namespace AddinExpress.AddIns
             {
                 if (key.GetValue("FirstRun") == null)
                     key.SetValue("FirstRun", DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-                FirstRun = DateTime.ParseExact((string)key.GetValue("FirstRun"), "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                // A first run that is no date, or later than today, counts as an expired trial.
+                DateTime firstRun;
+                if (!DateTime.TryParseExact(key.GetValue("FirstRun") as string, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out firstRun)
+                    || firstRun > DateTime.Today)
+                    firstRun = DateTime.MinValue;
+                FirstRun = firstRun;
             }
         }
 

@@ -4,6 +4,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using DevExpress.LookAndFeel;
 using DevExpress.Skins;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
@@ -19,7 +20,7 @@ namespace AddinExpress.AddIns.Templates
 
         public TaskPaneTemplate()
         {
-            HeaderPanel = new PanelControl();
+            HeaderPanel = new HeaderPanelControl();
             InnerPanel = new PanelControl();
             Label logo = new Label { Text = "IxneNex.com", AutoSize = true, Cursor = Cursors.Hand, Margin = new Padding(3, 7, 12, 3) };
             logo.Click += delegate { Raise(AdxLogoClick); };
@@ -31,6 +32,9 @@ namespace AddinExpress.AddIns.Templates
             activateButton = AddButton("Activate", delegate { Raise(AdxActivateClick); });
             Controls.Add(InnerPanel);
             Controls.Add(footer);
+            // Mono repaints only the direct children of a repainted control: the footer's own
+            // children need its repaint to take a new skin.
+            UserLookAndFeel.Track(footer, null);
             Controls.Add(HeaderPanel);
         }
 
@@ -83,6 +87,16 @@ namespace AddinExpress.AddIns.Templates
             if (handler != null)
                 handler(this, EventArgs.Empty);
         }
+
+        // The header shows the skin's header colour under its background image.
+        private sealed class HeaderPanelControl : PanelControl
+        {
+            public override Color BackColor
+            {
+                get { return Appearance.Options.UseBackColor ? Appearance.BackColor : SkinManager.For(LookAndFeel).HeaderBackColor; }
+                set { base.BackColor = value; }
+            }
+        }
     }
 }
 
@@ -98,7 +112,7 @@ namespace DevExpress.UserSkins
                 new Skin("Ixnenex_Blue1", Color.FromArgb(227, 239, 255), Color.Black, Color.FromArgb(70, 110, 160), Color.White, Color.FromArgb(51, 94, 168), Color.White, Color.FromArgb(141, 178, 227)),
                 new Skin("Ixnenex_Gray1", Color.FromArgb(240, 241, 242), Color.Black, Color.FromArgb(160, 165, 170), Color.Black, Color.FromArgb(120, 125, 130), Color.White, Color.FromArgb(190, 190, 190)),
                 new Skin("Ixnenex_Black1", Color.FromArgb(83, 83, 83), Color.White, Color.FromArgb(40, 40, 40), Color.White, Color.FromArgb(255, 213, 77), Color.Black, Color.FromArgb(30, 30, 30)),
-                new Skin("Ixnenex_MetroXL", Color.White, Color.FromArgb(55, 58, 61), Color.FromArgb(33, 115, 70), Color.White, Color.FromArgb(210, 230, 218), Color.Black, Color.FromArgb(212, 212, 212))
+                new Skin("Ixnenex_MetroXL", Color.White, Color.FromArgb(55, 58, 61), Color.FromArgb(240, 240, 240), Color.FromArgb(55, 58, 61), Color.FromArgb(210, 230, 218), Color.Black, Color.FromArgb(212, 212, 212))
             };
         }
     }

@@ -167,9 +167,11 @@ namespace DevExpress.XtraEditors
             using (Form form = new Form { Text = caption, StartPosition = FormStartPosition.CenterScreen, TopMost = true, FormBorderStyle = FormBorderStyle.FixedDialog })
             {
                 form.MinimizeBox = form.MaximizeBox = form.ShowInTaskbar = false;
-                var label = new Label { Text = text, AutoSize = true, MaximumSize = new Size(400, 0), Location = new Point(12, 14) };
+                // Sized from the wrapped text: Mono's PreferredSize is too small once the text wraps.
+                var label = new Label { Text = text, Location = new Point(12, 14) };
+                label.Size = TextRenderer.MeasureText(text, label.Font, new Size(400, 0), TextFormatFlags.WordBreak) + new Size(4, 4);
                 form.Controls.Add(label);
-                int top = label.PreferredSize.Height + 28, width = Math.Max(label.PreferredSize.Width + 12, results.Length * 81) + 12;
+                int top = label.Height + 28, width = Math.Max(label.Width + 12, results.Length * 81) + 12;
                 for (int i = 0; i < results.Length; i++)
                 {
                     var b = new Button { Text = results[i].ToString(), DialogResult = results[i], Bounds = new Rectangle(width - (results.Length - i) * 81, top, 75, 25) };
