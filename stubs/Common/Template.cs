@@ -4,7 +4,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using DevExpress.LookAndFeel;
 using DevExpress.Skins;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
@@ -32,9 +31,6 @@ namespace AddinExpress.AddIns.Templates
             activateButton = AddButton("Activate", delegate { Raise(AdxActivateClick); });
             Controls.Add(InnerPanel);
             Controls.Add(footer);
-            // Mono repaints only the direct children of a repainted control: the footer's own
-            // children need its repaint to take a new skin.
-            UserLookAndFeel.Track(footer, null);
             Controls.Add(HeaderPanel);
         }
 

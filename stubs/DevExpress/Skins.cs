@@ -48,12 +48,20 @@ namespace DevExpress.LookAndFeel
             EventHandler h = (s, e) =>
             {
                 if (s != Default || own == null || own.useDefault)
-                    control.Invalidate(true);
+                    Repaint(control);
             };
             Default.StyleChanged += h;
             if (own != null)
                 own.StyleChanged += h;
             control.Disposed += (s, e) => Default.StyleChanged -= h;
+        }
+
+        // The control and all it holds: Mono's Invalidate(true) reaches only the direct children.
+        static void Repaint(Control control)
+        {
+            control.Invalidate();
+            foreach (Control child in control.Controls)
+                Repaint(child);
         }
     }
 
