@@ -100,7 +100,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (lastActive != null && lastActive == ActiveWorkbookWindow)
                 return;
-            if (lastActive != null && lastActive != ActiveWorkbookWindow && !lastActive.Closed)
+            if (lastActive != null && !lastActive.Closed)
                 app.RaiseWindowEvent(lastActive, 1);
             lastActive = ActiveWorkbookWindow;
             if (lastActive != null)
