@@ -1980,15 +1980,20 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                                
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
-                            DoClick(0);
+                            XtraMessageBox.Show(
+                                ex.Message, "Find Broken Links for Microsoft Excel",
+                                MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         }
                         DoClick(0);
 
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        XtraMessageBox.Show(
+                            ex.Message, "Find Broken Links for Microsoft Excel",
+                            MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         DoClick(0);
                     }
                 }
@@ -2016,8 +2021,11 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                         workBook.ChangeLink(fileName, newfileName, Excel.XlLinkType.xlLinkTypeExcelLinks);
                         DoClick(0);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        XtraMessageBox.Show(
+                            ex.Message, "Find Broken Links for Microsoft Excel",
+                            MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         DoClick(0);
                     }
                 }
