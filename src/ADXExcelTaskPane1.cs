@@ -559,7 +559,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
             switch (e.Node.Level)
             {
                 case 0:
-                    e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Bold);
+                    e.Appearance.Font = boldFont ?? (boldFont = new Font(e.Appearance.Font, FontStyle.Bold));
                     break;
                 case 1:
                     if (e.Node.GetValue(0) != null)
@@ -608,7 +608,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                             }
                         }
                     }
-                    e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Bold);
+                    e.Appearance.Font = boldFont ?? (boldFont = new Font(e.Appearance.Font, FontStyle.Bold));
                     break;
 
                 case 2:
@@ -655,7 +655,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                             }
                         }
                     }
-                    e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Bold);
+                    e.Appearance.Font = boldFont ?? (boldFont = new Font(e.Appearance.Font, FontStyle.Bold));
                     break;
 
                 case 3:
@@ -719,7 +719,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                             e.Appearance.ForeColor = e.Node.Focused ? Color.White : Color.Black;
                         }
                     }
-                    e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Bold);
+                    e.Appearance.Font = boldFont ?? (boldFont = new Font(e.Appearance.Font, FontStyle.Bold));
                     break;
 
                 case 4:
@@ -774,11 +774,14 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
             if ((int)adxExcelUtils.Application.appVersion > 14)
                 borderLine = Color.FromArgb(239, 238, 240);
 
-            if (e.Column.VisibleIndex == 0)
-                e.Graphics.DrawLine(new Pen(borderLine), new Point(e.Bounds.X, e.Bounds.Y), new Point(e.Bounds.X, e.Bounds.Y + e.Bounds.Height));
+            using (Pen borderPen = new Pen(borderLine))
+            {
+                if (e.Column.VisibleIndex == 0)
+                    e.Graphics.DrawLine(borderPen, new Point(e.Bounds.X, e.Bounds.Y), new Point(e.Bounds.X, e.Bounds.Y + e.Bounds.Height));
 
-            else if (e.Column.VisibleIndex == ((sender as TreeList).VisibleColumns.Count - 1))
-                e.Graphics.DrawLine(new Pen(borderLine), new Point(e.Bounds.X + e.Bounds.Width - 1, e.Bounds.Y), new Point(e.Bounds.X + e.Bounds.Width - 1, e.Bounds.Y + e.Bounds.Height));
+                else if (e.Column.VisibleIndex == ((sender as TreeList).VisibleColumns.Count - 1))
+                    e.Graphics.DrawLine(borderPen, new Point(e.Bounds.X + e.Bounds.Width - 1, e.Bounds.Y), new Point(e.Bounds.X + e.Bounds.Width - 1, e.Bounds.Y + e.Bounds.Height));
+            }
         }
 
         // ReSharper disable once UnusedParameter.Local
@@ -2157,6 +2160,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
         private bool valueChanged;
         private CheckEdit chEdit1;
 
+        private Font boldFont;
         private Bitmap treeImages;
         private Bitmap stateImages1;
         private Bitmap stateImages2;
