@@ -1365,6 +1365,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 excelWorkbooks = ((Excel._Application)ExcelAppObj).Workbooks;
                 for (int j = 1; j <= excelWorkbooks.Count; j++)
                 {
+                    adxUtils.ReleaseComObject(excelWorkbook);
                     excelWorkbook = excelWorkbooks[j];
                     if (excelWorkbook.Name != ActiveWorkbookName)
                     {
