@@ -223,6 +223,9 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
         [DllImport("user32.dll", EntryPoint = "GetDC")]
         internal static extern IntPtr GetDC(IntPtr ptr);
 
+        [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+        internal static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
         [DllImport("gdi32.dll", EntryPoint = "GetDeviceCaps")]
         internal static extern int GetDeviceCaps(IntPtr hdc, int DeviceCapIndex);
 
@@ -282,7 +285,9 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
             {
                 if (fPixelsPerInch == 0)
                 {
-                    fPixelsPerInch = GetDeviceCaps(GetDC(Handle), (int)DeviceCap.LOGPIXELSY);
+                    IntPtr hdc = GetDC(Handle);
+                    fPixelsPerInch = GetDeviceCaps(hdc, (int)DeviceCap.LOGPIXELSY);
+                    ReleaseDC(Handle, hdc);
                 }
                 return fPixelsPerInch;
             }

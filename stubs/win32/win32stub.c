@@ -84,6 +84,12 @@ intptr_t GetDC(intptr_t hwnd)
     return hwnd != 0 ? hwnd : 1;
 }
 
+/* The device contexts that GetDC hands out hold nothing: releasing one always succeeds (1) */
+int ReleaseDC(intptr_t hwnd, intptr_t hdc)
+{
+    return 1;
+}
+
 int GetDeviceCaps(intptr_t hdc, int index)
 {
     /* LOGPIXELSX and LOGPIXELSY: a 96 dpi display */
