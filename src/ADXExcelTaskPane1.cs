@@ -2321,13 +2321,16 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 }
             }
 
-            toolTip1 = new ToolTip();
-            toolTip2 = new ToolTip();
-            toolTip3 = new ToolTip();
+            if (toolTip1 == null)
+            {
+                toolTip1 = new ToolTip();
+                toolTip2 = new ToolTip();
+                toolTip3 = new ToolTip();
 
-            toolTip1.SetToolTip(this.trFindLinks, Consts.btnSetAsRightValue1);
-            toolTip2.SetToolTip(this.trFindLinks, Consts.btnSetAsRightValue2);
-            toolTip3.SetToolTip(this.trFindLinks, Consts.btnSetAsRightValue3);
+                toolTip1.SetToolTip(this.trFindLinks, Consts.btnSetAsRightValue1);
+                toolTip2.SetToolTip(this.trFindLinks, Consts.btnSetAsRightValue2);
+                toolTip3.SetToolTip(this.trFindLinks, Consts.btnSetAsRightValue3);
+            }
 
             toolTip1.Active = false;
             toolTip2.Active = false;
