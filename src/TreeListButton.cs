@@ -145,6 +145,13 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
           HighlightNode = null;
         }
       }
+      else
+      {
+        panel.ToolTipActivate1(false);
+        panel.ToolTipActivate2(false);
+        panel.ToolTipActivate3(false);
+        HighlightNode = null;
+      }
       return false;
     }
 

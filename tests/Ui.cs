@@ -207,6 +207,10 @@ namespace Tests
             Ui.Run(delegate
             {
                 Excel = ExcelStart.Program.Start(args, out Addin);
+                // In the screen's corner: the pane floats at the window's right edge, and a
+                // pointer moved onto a pane partly off the screen would stop at the screen's edge.
+                Excel.MainWindow.StartPosition = FormStartPosition.Manual;
+                Excel.MainWindow.Location = Point.Empty;
                 Excel.MainWindow.Show();
             }, buttons);
         }
