@@ -33,6 +33,8 @@ namespace Tests
                 Assert.Contains("Help file: xlFindBrokenLinks.chm", Ui.Get(() => Ui.OpenForm("HTML Help").Controls[0].Text));
                 Ui.Run(() => Ui.OpenForm("HTML Help").Close());
                 Press(s, "Support");
+                for (int i = 0; i < 50 && File.ReadAllLines(log).Length < 1; i++)
+                    Thread.Sleep(100);
                 Press(s, "IxneNex.com");
                 for (int i = 0; i < 50 && File.ReadAllLines(log).Length < 2; i++)
                     Thread.Sleep(100);
