@@ -364,7 +364,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 {
                     Assembly me = System.Reflection.Assembly.GetExecutingAssembly();
                     Stream myStramTree;
-                    if ((int)adxExcelUtils.Application.appVersion == 15)
+                    if (adxExcelUtils.Application.appVersion == ExcelVersion.exvExcel2013)
                     {
                         myStramTree = me.GetManifestResourceStream("AddinExpress.AddIns.xlFindBrokenLinks.Resource.mFindBrokenLinksEbtn.png");
                     }
@@ -578,7 +578,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                                 {
                                     if (GetNodeValueToString(e.Node.ParentNode) == "Broken Links")
                                     {
-                                        if ((int) adxExcelUtils.Application.appVersion <= 14)
+                                        if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                         {
                                             e.Appearance.ForeColor = e.Node.Focused ? Color.LightGreen : Color.Green;
                                         }
@@ -590,7 +590,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                                 }
                                 else
                                 {
-                                  if ((int) adxExcelUtils.Application.appVersion <= 14)
+                                  if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                   {
                                       e.Appearance.ForeColor = e.Node.Focused ? Color.Pink : Color.Red;
                                   }
@@ -602,7 +602,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                             }
                             else
                             {
-                                if ((int) adxExcelUtils.Application.appVersion <= 14)
+                                if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                 {
                                     e.Appearance.ForeColor = e.Node.Focused ? Color.Pink : Color.Red;
                                 }
@@ -626,7 +626,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                             {
                                 if (GetNodeValueToString(e.Node.ParentNode.ParentNode) == "Broken Links")
                                 {
-                                    if ((int) adxExcelUtils.Application.appVersion <= 14)
+                                    if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                     {
                                          e.Appearance.ForeColor = e.Node.Focused ? Color.LightGreen : Color.Green;
                                     }
@@ -638,7 +638,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                             }
                             else
                             {
-                                if ((int) adxExcelUtils.Application.appVersion <= 14)
+                                if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                 {
                                     e.Appearance.ForeColor = e.Node.Focused ? Color.Pink : Color.Red;
                                 }
@@ -650,7 +650,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                         }
                         else
                         {
-                            if ((int) adxExcelUtils.Application.appVersion <= 14)
+                            if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                             {
                                 e.Appearance.ForeColor = e.Node.Focused ? Color.Pink : Color.Red;
                             }
@@ -675,7 +675,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                                 {
                                     if ((int)e.Node.Tag == 1 || (int)e.Node.Tag == 2)
                                     {
-                                        if ((int) adxExcelUtils.Application.appVersion <= 14)
+                                        if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                         {
                                             e.Appearance.ForeColor = e.Node.Focused ? Color.LightGreen : Color.Green;
                                         }
@@ -686,7 +686,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                                     }
                                     else
                                     {
-                                        if ((int) adxExcelUtils.Application.appVersion <= 14)
+                                        if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                         {
                                             e.Appearance.ForeColor = e.Node.Focused ? Color.White : Color.Black;
                                         }
@@ -695,7 +695,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                             }
                             else
                             {
-                                if ((int) adxExcelUtils.Application.appVersion <= 14)
+                                if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                 {
                                     e.Appearance.ForeColor = e.Node.Focused ? Color.Pink : Color.Red;
                                 }
@@ -707,7 +707,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                         }
                         else
                         {
-                            if ((int) adxExcelUtils.Application.appVersion <= 14)
+                            if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                             {
                                 e.Appearance.ForeColor = e.Node.Focused ? Color.Pink : Color.Red;
                             }
@@ -719,7 +719,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                     }
                     else
                     {
-                        if ((int) adxExcelUtils.Application.appVersion <= 14)
+                        if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                         {
                             e.Appearance.ForeColor = e.Node.Focused ? Color.White : Color.Black;
                         }
@@ -732,7 +732,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                     {
                         if (GetNodeValueToString(e.Node.RootNode) == "Broken Links")
                         {
-                            if ((int) adxExcelUtils.Application.appVersion <= 14)
+                            if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                             {
                                 e.Appearance.ForeColor = e.Node.Focused ? Color.Pink : Color.Red;
                             }
@@ -751,7 +751,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                         {
                             if (GetNodeValueToString(e.Node.RootNode) == "Broken Links")
                             {
-                                if ((int) adxExcelUtils.Application.appVersion <= 14)
+                                if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                 {
                                     e.Appearance.ForeColor = e.Node.Focused ? Color.Pink : Color.Red;
                                 }
@@ -776,7 +776,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 borderLine = Color.FromArgb(234, 233, 225);
             if (AddinExpress.MSO.ADXAddinModule.CurrentInstance.OfficeColorScheme == OfficeColorScheme.msoSchemeBlack)
                 borderLine = Color.FromArgb(208, 215, 229);
-            if ((int)adxExcelUtils.Application.appVersion > 14)
+            if (adxExcelUtils.Application.appVersion > ExcelVersion.exvExcel2010)
                 borderLine = Color.FromArgb(239, 238, 240);
 
             using (Pen borderPen = new Pen(borderLine))
@@ -1273,7 +1273,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 string file = name.Substring(name.LastIndexOf(@"\") + 1); //name file
 
                 int linkInfo;
-                if ((int)adxExcelUtils.Application.appVersion >= 11)
+                if (adxExcelUtils.Application.appVersion >= ExcelVersion.exvExcel2003)
                 {
                     linkInfo = (int)ActiveWorkbookObj.GetType().InvokeMember("LinkInfo", BindingFlags.InvokeMethod, null, ActiveWorkbookObj,
                                                                         new object[] { name, 3, Type.Missing, Type.Missing }
@@ -1291,7 +1291,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
 
         private bool IsLinkSourcesWorkbookOpen(Excel._Workbook ActiveWorkbookObj, string FullFileName)
         {
-            if ((int)adxExcelUtils.Application.appVersion >= 11)
+            if (adxExcelUtils.Application.appVersion >= ExcelVersion.exvExcel2003)
             {
                 int linkInfo = (int)ActiveWorkbookObj.GetType().InvokeMember("LinkInfo", BindingFlags.InvokeMethod, null, ActiveWorkbookObj,
                                                                     new object[] { FullFileName, 3, Type.Missing, Type.Missing }
@@ -1306,7 +1306,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
 
         private int GetLinkInfo(Excel._Workbook ActiveWorkbookObj, string FullFileName)
         {
-            if ((int)adxExcelUtils.Application.appVersion >= 11)
+            if (adxExcelUtils.Application.appVersion >= ExcelVersion.exvExcel2003)
             {
                 return (int)ActiveWorkbookObj.GetType().InvokeMember("LinkInfo", BindingFlags.InvokeMethod, null, ActiveWorkbookObj,
                                                                     new object[] { FullFileName, 3, Type.Missing, Type.Missing }
