@@ -673,7 +673,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                             {
                                 if (e.Node.Tag != null)
                                 {
-                                    if ((int)e.Node.Tag == 1 || (int)e.Node.Tag == 2)
+                                    if ((int)e.Node.Tag == (int)Excel.XlLinkStatus.xlLinkStatusMissingFile || (int)e.Node.Tag == (int)Excel.XlLinkStatus.xlLinkStatusMissingSheet)
                                     {
                                         if (adxExcelUtils.Application.appVersion <= ExcelVersion.exvExcel2010)
                                         {
@@ -1136,7 +1136,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
             trFindLinks.BeginUnboundLoad();
             for (int i = 0; i < references.Count; i++)
             {
-                if (references[i].LinkStatus == 1 || references[i].LinkStatus == 2)
+                if (references[i].LinkStatus == (int)Excel.XlLinkStatus.xlLinkStatusMissingFile || references[i].LinkStatus == (int)Excel.XlLinkStatus.xlLinkStatusMissingSheet)
                 {
                     _mainNode = trFindLinks.FindNodeByFieldValue("treeListColumn1", "Broken Links");
                     if (_mainNode == null || _mainNode.Level != 0)
@@ -1296,7 +1296,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 int linkInfo = (int)ActiveWorkbookObj.GetType().InvokeMember("LinkInfo", BindingFlags.InvokeMethod, null, ActiveWorkbookObj,
                                                                     new object[] { FullFileName, 3, Type.Missing, Type.Missing }
                 );
-                if (linkInfo == 9)
+                if (linkInfo == (int)Excel.XlLinkStatus.xlLinkStatusSourceOpen)
                 {
                     return true;
                 }               
