@@ -350,8 +350,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
 
         public TreeListHitTest GetTreeListHitTest(Point mPos)
         {
-            TreeListHandler _tl = new TreeListHandler(trFindLinks);
-            return _tl.GetHitTest(mPos);
+            return new TreeListHandler(trFindLinks).GetHitTest(mPos);
         }
         #endregion
 
@@ -987,9 +986,6 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
         }
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            Point mPos = new Point(e.X, e.Y);
-            TreeListHitTest ht = GetTreeListHitTest(mPos);
-
             if (!treeButton.DoMouseDown(e))
               base.OnMouseDown(e);
         }
@@ -2284,12 +2280,8 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
         {
             if (PixelsPerInch > 96)
             {
-                Size oldsize = trListHeader.Size;
-                Size size = new Size(oldsize.Width, trListHeader.Size.Height + 3);
-                trListHeader.Size = size;
-                Point oldloc = simpleButton1.Location;
-                Point p = new Point(simpleButton1.Location.X - 2, simpleButton1.Location.Y);
-                simpleButton1.Location = p;
+                trListHeader.Size = new Size(trListHeader.Size.Width, trListHeader.Size.Height + 3);
+                simpleButton1.Location = new Point(simpleButton1.Location.X - 2, simpleButton1.Location.Y);
             }
         }
 
