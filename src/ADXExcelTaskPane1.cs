@@ -1478,7 +1478,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                 return string.Empty;
         }
 
-        private string GetOldFullPatch(TreeListNode nodeDisk, TreeListNode nodeDir, int level)
+        private string GetOldFullPath(TreeListNode nodeDisk, TreeListNode nodeDir, int level)
         {
             string nodeDiskString;
             string nodeDirString;
@@ -1589,7 +1589,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                         for (int i = 0; i < nodeDisk.Nodes.Count; i++)
                         {
                             nodeDir = nodeDisk.Nodes[i];
-                            oldFullPath = GetOldFullPatch(nodeDisk, nodeDir, 1);
+                            oldFullPath = GetOldFullPath(nodeDisk, nodeDir, 1);
                             newFullPath = newName + GetNodeValueToString(nodeDir);
 
                             if (Directory.Exists(newFullPath))
@@ -1676,7 +1676,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                         nodeDir = EditNode;
                         nodeDisk = nodeDir.ParentNode;
                         newName = newName.Replace('/', Path.DirectorySeparatorChar);
-                        oldFullPath = GetOldFullPatch(nodeDisk, nodeDir, 2);
+                        oldFullPath = GetOldFullPath(nodeDisk, nodeDir, 2);
                         if (pressButton)
                             newFullPath = newNameDisk + newName;
                         else
@@ -1766,7 +1766,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                         nodeWorkbook = EditNode;
                         nodeDir = nodeWorkbook.ParentNode;
                         nodeDisk = nodeDir.ParentNode;
-                        oldFullPath = GetOldFullPatch(nodeDisk, nodeDir, -1);
+                        oldFullPath = GetOldFullPath(nodeDisk, nodeDir, -1);
 
                         if (pressButton)
                             nodeDiskString = newNameDisk;
@@ -1876,7 +1876,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                         nodeWorkbook = nodeSheet.ParentNode;
                         nodeDir = nodeWorkbook.ParentNode;
                         nodeDisk = nodeDir.ParentNode;
-                        oldFullPath = GetOldFullPatch(nodeDisk, nodeDir, -1);
+                        oldFullPath = GetOldFullPath(nodeDisk, nodeDir, -1);
                         oldFileName = GetOldFileName(nodeWorkbook);
 
                         if (File.Exists(GetNodeValueToString(nodeDisk) + GetNodeValueToString(nodeDir) + GetNodeValueToString(nodeWorkbook)))
@@ -1902,7 +1902,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks
                         nodeWorkbook = nodeSheet.ParentNode;
                         nodeDir = nodeWorkbook.ParentNode;
                         nodeDisk = nodeDir.ParentNode;
-                        oldFullPath = GetOldFullPatch(nodeDisk, nodeDir, -1);
+                        oldFullPath = GetOldFullPath(nodeDisk, nodeDir, -1);
 
                         if (File.Exists(GetNodeValueToString(nodeDisk) + GetNodeValueToString(nodeDir) + GetNodeValueToString(nodeWorkbook)))
                         {
