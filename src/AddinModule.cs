@@ -692,7 +692,7 @@ namespace AddinExpress.AddIns.xlFindBrokenLinks {
             Excel.Workbooks excelWorkbooks = null;
             try
             {
-                excelWorkbooks = (Excel.Workbooks)ExcelApp.Workbooks;
+                excelWorkbooks = ExcelApp.Workbooks;
                 // With one workbook or none left, the buttons are disabled. With two or more, the
                 // handler for the window that gets focus sets them.
                 if (excelWorkbooks.Count <= 1)
