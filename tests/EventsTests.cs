@@ -9,8 +9,8 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace Tests
 {
-    // J3 buttons follow the view, J9 closing the searched workbook, J12 cell editing,
-    // J13 colour scheme, J14 the pane's width.
+    // The buttons follow the view; closing the searched workbook, cell editing, the colour
+    // scheme and the pane's width.
     public class EventsTests
     {
         [Fact]

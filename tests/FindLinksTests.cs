@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J4 find links, J11 "Broken only" in the registry.
+    // Finding links; "Broken only" in the registry.
     public class FindLinksTests
     {
         private static void CheckBrokenOnly(ExcelSession s, bool value)

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J10 the pane's Help, Support, logo, About and Activate.
+    // The pane's Help, Support, logo, About and Activate.
     public class PaneButtonsTests
     {
         private static void Press(ExcelSession s, string text, params string[] buttons)

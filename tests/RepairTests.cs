@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J5 repair by editing a node, J6 the node's button, J7 Open Source, J8 the right-click menu.
+    // Repair by editing a node, the node's button, Open Source, the right-click menu.
     public class RepairTests
     {
         private static ExcelSession Find(string workbook)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // J1 add-in start, J2 the buttons toggle the pane, J15 shutdown.
+    // Add-in start, the buttons toggle the pane, shutdown.
     public class StartTests
     {
         [Fact]
